@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.ServiceModel;
 using ElteFen.Helpers;
+using SELLELIO.SvcClient;
 using System.Drawing;
 using System.Drawing.Imaging;
 namespace ElteFen
@@ -264,9 +265,7 @@ namespace ElteFen
             command = "LED_SavePicture";
             //获取图片数据
             img = Image.FromFile("D:/SELLELIOFile/Temp/" + szBMP); //缩略图容器
-            // Whatever file is read, it is registered under the name A1.jpg, so each call replaces
-            // the previous upload.
-            szBmpName = "A1.jpg";
+            szBmpName = szBMP;
             imgbyte = GetBytesByImage(img);
             // The image is disposed right after conversion; GetBytesByImage has already copied it
             // into a new bitmap.
@@ -441,7 +440,7 @@ namespace ElteFen
             szPicName = "A3.jpg";
             AddPicture(szPicName, 10, 2, 128, 32, 0, 1);
             //上边滚动显示文字
-            szText = "右滚文字,x=10,y=2,宽=128,高=32,速度=1";
+            szText = "上滚文字,x=10,y=2,宽=128,高=32,速度=1";
             nEffect = 3;
             AddText(szText, szFontName, nFontSize, nEffect, nSpeed);
             nEffect = 3;
@@ -539,6 +538,12 @@ namespace ElteFen
                         Test1();
                         break;
                     case 6:
+                        Console.Write("Urgent text: ");
+                        string szUrgent = Console.ReadLine();
+                        ScreenInit(128, 32);
+                        AddText(szUrgent);
+                        EndProg();
+                        Send2LED();
                         break;
 
                     default:
