@@ -101,10 +101,11 @@ namespace LEDSVCWIN
         {
             var binding = new BasicHttpBinding { MaxReceivedMessageSize = 64 * 1024 * 1024 };
             binding.ReaderQuotas.MaxStringContentLength = 64 * 1024 * 1024;
+            string address = "http://localhost:8731/LEDSVCWIN";
             var host = new ServiceHost(new LedService());
-            host.AddServiceEndpoint(typeof(ILEDSVCWIN), binding, "http://localhost:8731/LEDSVCWIN");
+            host.AddServiceEndpoint(typeof(ILEDSVCWIN), binding, address);
             host.Open();
-            Console.WriteLine("LED driver stand-in listening at http://localhost:8731/LEDSVCWIN");
+            Console.WriteLine("LED driver stand-in listening at " + address);
             // Runs until it is stopped; standard input is not read.
             Thread.Sleep(Timeout.Infinite);
         }

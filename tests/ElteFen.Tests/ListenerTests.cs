@@ -55,9 +55,9 @@ namespace ElteFen.Tests
             Host.Open();
         }
 
-        static string Command(XElement message) => (string)message.Element("COMMAND");
-
         static string Field(XElement message, string name) => (string)message.Element(name);
+
+        static string Command(XElement message) => Field(message, "COMMAND");
 
         static List<XElement> Sent()
         {
