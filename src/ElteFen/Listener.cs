@@ -277,8 +277,8 @@ namespace ElteFen
             result = proxy.GetInfo(rawMessage);
             Console.Write(rawMessage);
             Console.WriteLine("Press anyKey to continue....");
-            // Blocks until a key is pressed, so this method cannot run unattended.
-            Console.Read();
+            // Blocks until Enter is pressed, so this method cannot run unattended.
+            Console.ReadLine();
         }
         //调整时间为当前系统时间
         private void AdjustCurrentTime()
@@ -327,7 +327,7 @@ namespace ElteFen
             Console.Write(rawMessage);
             Console.WriteLine("Bright=" + result);
             Console.WriteLine("Press anyKey to continue....");
-            Console.Read();
+            Console.ReadLine();
             return result;
         }
         //设置亮度， 最闪亮为0，最不亮是256(16进制
@@ -338,7 +338,7 @@ namespace ElteFen
             result = proxy.GetInfo(rawMessage);
             Console.Write(rawMessage);
             Console.WriteLine("Press anyKey to continue....");
-            Console.Read();
+            Console.ReadLine();
             return result;
         }
         //注册LED
@@ -351,14 +351,14 @@ namespace ElteFen
             result = proxy.GetInfo(rawMessage);
             Console.Write(rawMessage);
             Console.WriteLine("Press anyKey to continue....");
-            Console.Read();
+            Console.ReadLine();
 
             command = "LED_RegLED";
             rawMessage = "<?xml version=\"1.0\" encoding=\"utf-8\"?><SELLELIOData><COMMAND>" + command + "</COMMAND><LEDID>4</LEDID><LLLEDPRE>  </LLLEDPRE><LLLEDNUMBER>LED02</LLLEDNUMBER><IPADDRESS>192.168.0.101</IPADDRESS><DEVTYPE>DEVICE_TYPE_UDP</DEVTYPE><DSPEED>SBR_57600</DSPEED><LOCPORT>8888</LOCPORT><COMPORT>4</COMPORT><LLSCREENTYPE>SCREEN_COLOR</LLSCREENTYPE><REMOTPORT>6666</REMOTPORT><NEWDATE>20130527</NEWDATE><NEWUSER>USER01</NEWUSER><LASTDATE>20130527</LASTDATE><LASTUSER>USER01</LASTUSER></SELLELIOData>";
             result = proxy.GetInfo(rawMessage);
             Console.Write(rawMessage);
             Console.WriteLine("Press anyKey to continue....");
-            Console.Read();
+            Console.ReadLine();
         }
         //获取LED列表
         private string GetLEDList()
@@ -392,7 +392,7 @@ namespace ElteFen
             result = proxy.GetInfo(rawMessage);
             Console.WriteLine("Power change LED=" + nLEDID);
             Console.WriteLine("Press anyKey to continue....");
-            Console.Read();
+            Console.ReadLine();
             // The service reply is returned as raw text; StartUpAndShowIP puts it on the screen.
             return result;
         }
@@ -431,28 +431,28 @@ namespace ElteFen
             AddText(szText, szFontName, nFontSize, nEffect, nSpeed);
             nEffect = 1;
             szPicName = "A2.jpg";
-            AddPicture(szPicName, 10, 2, 128, 32, 0, 1);
+            AddPicture(szPicName, 10, 2, 128, 32, nEffect, 1);
             //右边滚动显示文字
             szText = "右滚文字,x=10,y=2,宽=128,高=32,速度=1";
             nEffect = 2;
             AddText(szText, szFontName, nFontSize, nEffect, nSpeed);
             nEffect = 2;
             szPicName = "A3.jpg";
-            AddPicture(szPicName, 10, 2, 128, 32, 0, 1);
+            AddPicture(szPicName, 10, 2, 128, 32, nEffect, 1);
             //上边滚动显示文字
             szText = "上滚文字,x=10,y=2,宽=128,高=32,速度=1";
             nEffect = 3;
             AddText(szText, szFontName, nFontSize, nEffect, nSpeed);
             nEffect = 3;
             szPicName = "A1.jpg";
-            AddPicture(szPicName, 10, 2, 128, 32, 0, 1);
+            AddPicture(szPicName, 10, 2, 128, 32, nEffect, 1);
             //下边滚动显示文字
             szText = "下滚文字,x=10,y=2,宽=128,高=32,速度=1";
             nEffect = 4;
             AddText(szText, szFontName, nFontSize, nEffect, nSpeed);
             nEffect = 4;
             szPicName = "A1.jpg";
-            AddPicture(szPicName, 10, 2, 128, 32, 0, 1);
+            AddPicture(szPicName, 10, 2, 128, 32, nEffect, 1);
             //添加时钟显示
             AddClock();
             //结束编辑
@@ -568,7 +568,7 @@ namespace ElteFen
             InfoCenter.Agent.Helpers.Logger.Debug("Start listener thread");
 
 
-            // The client is created once and reused for every pass.
+            // The client is created once and replaced after a failed pass.
             if (proxy == null)
             {
 
@@ -595,6 +595,8 @@ namespace ElteFen
                     // A failure anywhere in the pass is logged and the loop carries on after the
                     // usual pause.
                     InfoCenter.Agent.Helpers.Logger.Fatal(e.ToString());
+                    proxy.Abort();
+                    proxy = new SXDBLClient();
                 }
                 System.Threading.Thread.Sleep(this.Timeout);
             }

@@ -14,9 +14,9 @@ namespace ElteFen.Tests
 {
     /// <summary>
     /// Keeps every message it gets, in place of the LED driver service, and answers "re:" with the
-    /// command and its OUTPUTIP; when a test sets Fault, the next call faults instead.
+    /// command and its OUTPUTIP; when a test sets Fault, the next call faults instead, with its text.
     /// </summary>
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, IncludeExceptionDetailInFaults = true)]
     public class RecordingService : ILEDSVCWIN
     {
         public readonly List<XElement> Received = new List<XElement>();
@@ -32,7 +32,7 @@ namespace ElteFen.Tests
             if (Fault)
             {
                 Fault = false;
-                throw new FaultException("driver down");
+                throw new FaultException("driver {down}");
             }
             return "re:" + (string)message.Element("COMMAND") + (string)message.Element("OUTPUTIP");
         }
@@ -204,6 +204,7 @@ namespace ElteFen.Tests
             Start("0\n", listener);
             WaitFor(() => newLog().Contains("FaultException"));
             Assert.Contains("System.ServiceModel.FaultException", newLog());
+            Assert.Contains("driver {down}", newLog());
             listener.Timeout = Timeout.Infinite;
             var sent = WaitForPassEnd();
             Assert.Equal(new[] { "NorralinLEDDriver_Init", "NorralinLEDDriver_Init", "LED_CopyScreen" }, sent.Select(Command));

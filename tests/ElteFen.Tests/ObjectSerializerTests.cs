@@ -14,7 +14,9 @@ namespace ElteFen.Tests
         [Fact]
         public void RoundTripsAndFallsBackToDefaults()
         {
-            var back = ObjectSerializer.XmlStrToObj<Screen>(ObjectSerializer.ObjToXmlStr(new Screen { Name = "LED01", Width = 128 }));
+            string xml = ObjectSerializer.ObjToXmlStr(new Screen { Name = "LED01", Width = 128 });
+            Assert.Equal('<', xml[0]);
+            var back = ObjectSerializer.XmlStrToObj<Screen>(xml);
             Assert.Equal(new object[] { "LED01", 128 }, new object[] { back.Name, back.Width });
             Assert.Equal("", ObjectSerializer.ObjToXmlStr(null));
             Assert.Null(ObjectSerializer.XmlStrToObj<Screen>(""));

@@ -20,7 +20,7 @@ namespace ElteFen.Helpers
             if (obj == null) return string.Empty;
             var serializer = new XmlSerializer(obj.GetType());
             using (var stream = new MemoryStream())
-            using (var xmlTextWriter = new XmlTextWriter(stream, Encoding.UTF8))
+            using (var xmlTextWriter = new XmlTextWriter(stream, new UTF8Encoding(false)))
             {
                 try
                 {

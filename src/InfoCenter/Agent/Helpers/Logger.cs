@@ -12,7 +12,7 @@ namespace InfoCenter.Agent.Helpers
 
         public static void Debug(string str)
         {
-            DebugFormat(str);
+            DebugFormat("{0}", str);
         }
 
         public static void DebugFormat(string str, params object[] args)
@@ -28,7 +28,7 @@ namespace InfoCenter.Agent.Helpers
 
         public static void Fatal(string str)
         {
-            DebugFormat(str);
+            DebugFormat("{0}", str);
         }
     }
 }
