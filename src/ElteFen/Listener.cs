@@ -100,7 +100,6 @@ namespace ElteFen
             int offset = 0;
             byte[] sysbyte = new byte[(bitmap.Height * bitmap.Width + 2) * 4];
             uint tempval = (uint)bitmap.Width;
-            int i = (int)tempval;
             // Splits the value most significant byte first; a width of 238 becomes 0, 0, 0, 238.
             sysbyte[offset] = (byte)(tempval / (256 * 256 * 256));//width
             tempval %= (256 * 256 * 256);
@@ -114,7 +113,6 @@ namespace ElteFen
             sysbyte[offset] = (byte)(tempval);
             offset++;
             tempval = (uint)bitmap.Height;
-            i = (int)tempval;
             sysbyte[offset] = (byte)(tempval / (256 * 256 * 256));
             tempval %= (256 * 256 * 256);
             offset++;
@@ -135,7 +133,6 @@ namespace ElteFen
                     // The uint cast keeps the alpha byte as the high byte; opaque red 0xFFFF0000
                     // is written as FF FF 00 00.
                     tempval = (uint)bitmap.GetPixel(k, j).ToArgb();
-                    i = (int)tempval;
 
                     sysbyte[offset] = (byte)(tempval / (256 * 256 * 256));
                     tempval %= (256 * 256 * 256);
@@ -307,13 +304,6 @@ namespace ElteFen
             int nFontUnderLine = 1;
             int nFontStrick = 1;
             int nEffect = 0;
-            // These repeat the values set above and send the same settings.
-            nSpeed = 1;
-            nTransparent = 1;
-            nStartX = 10;
-            nStartY = 2;
-            nWidth = 128;
-            nHeight = 32;
             rawMessage = "<?xml version=\"1.0\" encoding=\"utf-8\"?><SELLELIOData><COMMAND>" + command + "</COMMAND><LEDID>" + nLEDID + "</LEDID><STARTX>" + nStartX + "</STARTX><STARTY>" + nStartY + "</STARTY><WIDTH>" + nWidth + "</WIDTH><HEIGHT>" + nHeight + "</HEIGHT><FONTNAME>" + szFontName + "</FONTNAME><FONTSIZE>" + nFontSize + "</FONTSIZE><FONTCOLOR>" + nFontColor + "</FONTCOLOR><FONTBOLD>" + nFontBold + "</FONTBOLD><FONTUNDERLINE>" + nFontUnderLine + "</FONTUNDERLINE><FONTSTRICK>" + nFontStrick + "</FONTSTRICK><EFFECTTYPE>" + nEffect + "</EFFECTTYPE><SPEED>" + nSpeed + "</SPEED><TRANSPARENT>" + nTransparent + "</TRANSPARENT></SELLELIOData>";
 
             result = proxy.GetInfo(rawMessage);
@@ -398,8 +388,7 @@ namespace ElteFen
         }
         /// <summary>
         /// Demo program: clear the screen, add text and picture blocks for effects 0 to 4, add a
-        /// clock, then end, send and fasten. The local layout variables besides text, font, size,
-        /// effect and speed are not passed on.
+        /// clock, then end, send and fasten.
         /// </summary>
         private void Test1()
         {
@@ -409,19 +398,11 @@ namespace ElteFen
             string szText = "立即显示文字,x=10,y=2,W=128,H=32,Speed=1";
             string szFontName = "楷书";
             int nFontSize = 16;
-            int nFontColor = 234;
-            int nFontBold = 1;
-            int nFontUnderLine = 1;
             //文字的位置
             nWidth = 128;
             nHeight = 32;
-            int nFontStrick = 1;
             int nEffect = 0;
             int nSpeed = 1;
-            int nTransparent = 1;
-            //文字位置
-            int nStartX = 10;
-            int nStartY = 2;
             AddText(szText, szFontName, nFontSize, nEffect, nSpeed);
             string szPicName = "A1.jpg";
             AddPicture(szPicName, 10, 2, 128, 32, 0, 1);
@@ -429,28 +410,24 @@ namespace ElteFen
             szText = "左滚文字,x=10,y=2,宽=128,高=32,速度=1";
             nEffect = 1;
             AddText(szText, szFontName, nFontSize, nEffect, nSpeed);
-            nEffect = 1;
             szPicName = "A2.jpg";
             AddPicture(szPicName, 10, 2, 128, 32, nEffect, 1);
             //右边滚动显示文字
             szText = "右滚文字,x=10,y=2,宽=128,高=32,速度=1";
             nEffect = 2;
             AddText(szText, szFontName, nFontSize, nEffect, nSpeed);
-            nEffect = 2;
             szPicName = "A3.jpg";
             AddPicture(szPicName, 10, 2, 128, 32, nEffect, 1);
             //上边滚动显示文字
             szText = "上滚文字,x=10,y=2,宽=128,高=32,速度=1";
             nEffect = 3;
             AddText(szText, szFontName, nFontSize, nEffect, nSpeed);
-            nEffect = 3;
             szPicName = "A1.jpg";
             AddPicture(szPicName, 10, 2, 128, 32, nEffect, 1);
             //下边滚动显示文字
             szText = "下滚文字,x=10,y=2,宽=128,高=32,速度=1";
             nEffect = 4;
             AddText(szText, szFontName, nFontSize, nEffect, nSpeed);
-            nEffect = 4;
             szPicName = "A1.jpg";
             AddPicture(szPicName, 10, 2, 128, 32, nEffect, 1);
             //添加时钟显示
