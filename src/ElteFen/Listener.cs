@@ -50,7 +50,7 @@ namespace ElteFen
         /// </summary>
         private int nWidth = 238;//宽
         private int nHeight = 32;//高
-        private Int64 leattime = 500;
+        private Int64 leafTime = 500;
         private string szBmpName = "A1.jpg";
         private string bmp = "";
         byte[] imgbyte;
@@ -179,7 +179,7 @@ namespace ElteFen
         {
             // Power on with OUTPUTIP set; the reply text is then shown on the screen next to the
             // id.
-            String szResult = SwithPower(1, 1);
+            String szResult = SwitchPower(1, 1);
 
             ScreenInit(128, 32);
             AddText("Id:" + nLEDID + szResult, "宋体", 12, 0, 1);
@@ -191,10 +191,10 @@ namespace ElteFen
         private void BeginProg(int time = 1000)
         {
             command = "LED_BeginProgram";
-            leattime = time;
+            leafTime = time;
             string szBakPicName = "";
-            // An empty background name is sent on every call; leattime keeps the last value given.
-            rawMessage = "<?xml version=\"1.0\" encoding=\"utf-8\"?><SELLELIOData><COMMAND>" + command + "</COMMAND><LEDID>" + nLEDID + "</LEDID><LEAFTIME>" + leattime + "</LEAFTIME><BACKGROUDBMP>" + szBakPicName + "</BACKGROUDBMP></SELLELIOData>";
+            // An empty background name is sent on every call; leafTime keeps the last value given.
+            rawMessage = "<?xml version=\"1.0\" encoding=\"utf-8\"?><SELLELIOData><COMMAND>" + command + "</COMMAND><LEDID>" + nLEDID + "</LEDID><LEAFTIME>" + leafTime + "</LEAFTIME><BACKGROUDBMP>" + szBakPicName + "</BACKGROUDBMP></SELLELIOData>";
             result = proxy.GetInfo(rawMessage);
         }
 
@@ -369,7 +369,7 @@ namespace ElteFen
             return result;
         }
         //开关控制
-        private string SwithPower(int nTurnOn, int nShowIP)
+        private string SwitchPower(int nTurnOn, int nShowIP)
         {
             command = "LED_SwitchPower";
             // The OUTPUTIP element is added only when nShowIP is 1; any other value sends the
@@ -487,24 +487,24 @@ namespace ElteFen
                     case 3:
                         // Switches power on then off for the current id before restarting it with
                         // the id shown.
-                        SwithPower(1, 0); SwithPower(0, 0);
+                        SwitchPower(1, 0); SwitchPower(0, 0);
                         StartUpAndShowIP();
                         result = GetLEDList();
                         Console.Write(result);
-                        List<int> ali = new List<int> { 1, 2 };
+                        List<int> ledIds = new List<int> { 1, 2 };
                         // All listed ids are turned off first, then all turned back on; nLEDID
                         // stays 2 afterwards.
-                        foreach (int i in ali)
+                        foreach (int i in ledIds)
                         {
                             //取第i个的子项Id
                             nLEDID = i;
-                            SwithPower(0, 0);
+                            SwitchPower(0, 0);
                         }
-                        foreach (int i in ali)
+                        foreach (int i in ledIds)
                         {
                             //取第i个的子项Id
                             nLEDID = i;
-                            SwithPower(1, 0);
+                            SwitchPower(1, 0);
                         }
                         break;
                     case 4:
